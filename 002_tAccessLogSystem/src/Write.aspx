@@ -1,0 +1,1 @@
+<%@ Page language="c#" Inherits="tAccessLogSystem.Write" AutoEventWireup="false" %>
