@@ -32,7 +32,8 @@ public class Site : IDisposable
 	public void Dispose()
 	{
 		Process.Start("kill", "-TERM -- -" + process.Id).WaitForExit();
-		Directory.Delete(Path.Combine(Root, "logdata", Host), true);
+		foreach (string folder in Directory.GetDirectories(Path.Combine(Root, "logdata"), Host + "*"))
+			Directory.Delete(folder, true);
 	}
 }
 
@@ -91,6 +92,25 @@ public class SiteTests : IClassFixture<Site>
 		Assert.Contains("<span id=\"LabelTargetURL\">" + page + "</span>", html);
 		Assert.Equal("ba", Order(html));
 		Assert.Matches("<td>[^<]+</td><td>SiteTests</td><td>refer-b</td><td>\\d+/\\d+/\\d{4} \\d+:\\d+:\\d+</td>", html);
+	}
+
+	[Fact]
+	public void RecordsAndShowsAnHttpsPageWithAPortAndAQuery()
+	{
+		string url = "https://" + site.Host + ":8443/page.aspx?id=1&lang=ja";
+		Write(url, "refer-a");
+
+		string html = View(url);
+		Assert.Contains("<span id=\"LabelTargetURL\">" + url.Replace("&", "&amp;") + "</span>", html);
+		Assert.Equal("a", Order(html));
+	}
+
+	[Fact]
+	public void KeepsEveryAccessWhenRequestsComeAtOnce()
+	{
+		ServicePointManager.DefaultConnectionLimit = 40;
+		Enumerable.Range(0, 40).AsParallel().WithDegreeOfParallelism(40).ForAll(i => { if (i % 2 == 0) Write(page, "refer-x"); else View(page); });
+		Assert.Equal(20, Order(View(page)).Length);
 	}
 
 	[Fact]

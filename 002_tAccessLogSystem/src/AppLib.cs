@@ -37,13 +37,21 @@ namespace tAccessLogSystem {
             sNewUrl = TrimEndString(sNewUrl, "default.asp");
             sNewUrl = TrimEndString(sNewUrl, "/");
                 
+            sNewUrl = sNewUrl.Replace("https://","");
             sNewUrl = sNewUrl.Replace("http://","");
             sNewUrl = sNewUrl.Replace("/","\\");
+            // A port, a query string or the like leaves characters that no file name may hold
+            foreach (char c in ":*?\"<>|") {
+                sNewUrl = sNewUrl.Replace(c, '_');
+            }
             sNewUrl += ".xml";
                 
             sNewUrl = "logdata\\" + sNewUrl;
             return sNewUrl;
         }
+
+        // Write.aspx and WebForm1.aspx hold this while they read or rewrite a log's XML file
+        public static readonly object LogFileLock = new object();
 
         private class ColumnDefine {
             public string m_ColumnName = null;

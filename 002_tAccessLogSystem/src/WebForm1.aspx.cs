@@ -27,18 +27,21 @@ namespace tAccessLogSystem
 
 			string sUrl = Request.QueryString["url"];
 			if ( sUrl != null ) {
-				LabelTargetURL.Text = sUrl;
+				LabelTargetURL.Text = Server.HtmlEncode(sUrl);
 				string sPath = this.Context.Server.MapPath(AppLib.Url2XmlPath(sUrl));
 				if ( IsInsideFolder(sPath, this.Context.Server.MapPath("logdata")) ) {
 					string sDir = (new FileInfo(sPath)).DirectoryName;
 					DirectoryInfo di = new DirectoryInfo(sDir);
 					di.Create();
-					try {
-						m_dataSet.ReadXml(sPath, XmlReadMode.InferSchema);
-					}
-					catch ( FileNotFoundException ) {
-						// XML ファイルが見つからなかっただけだから、
-						// 一回もアクセスされた事がない場合として処理する
+					// Write.aspx must not rewrite this file while it is read
+					lock ( AppLib.LogFileLock ) {
+						try {
+							m_dataSet.ReadXml(sPath, XmlReadMode.InferSchema);
+						}
+						catch ( FileNotFoundException ) {
+							// XML ファイルが見つからなかっただけだから、
+							// 一回もアクセスされた事がない場合として処理する
+						}
 					}
 				}
 			}

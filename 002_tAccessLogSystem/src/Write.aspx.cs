@@ -24,43 +24,46 @@ namespace tAccessLogSystem
 					System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(sDir);
 					di.Create();
 				
-					// @(^o^)@ XML ファイル読み込み
-					DataSet dataSet = AppLib.CreateDataSet();
-					try {
-						dataSet.ReadXml(sPath, XmlReadMode.InferSchema);
-					}
-					catch ( System.IO.FileNotFoundException ) {
-						// XML ファイルが見つからなかっただけだから、
-						// 一回もアクセスされた事がない場合として処理する
-					}
+					// Another request must not read or rewrite this file before this one has written it back
+					lock ( AppLib.LogFileLock ) {
+						// @(^o^)@ XML ファイル読み込み
+						DataSet dataSet = AppLib.CreateDataSet();
+						try {
+							dataSet.ReadXml(sPath, XmlReadMode.InferSchema);
+						}
+						catch ( System.IO.FileNotFoundException ) {
+							// XML ファイルが見つからなかっただけだから、
+							// 一回もアクセスされた事がない場合として処理する
+						}
 				
-					// @(^o^)@ remote reverse dns
-					try {
-						IPHostEntry ipHostEntry = Dns.GetHostByAddress( sRemote );
-						sRemote = sRemote + " (" + ipHostEntry.HostName + ")";
+						// @(^o^)@ remote reverse dns
+						try {
+							IPHostEntry ipHostEntry = Dns.GetHostByAddress( sRemote );
+							sRemote = sRemote + " (" + ipHostEntry.HostName + ")";
+						}
+						catch ( System.Exception ) {
+							// @(^o^)@ このエラーに対してはなにもしない
+						}
+
+						// @(^o^)@ 追加
+						DataTable dataTable = dataSet.Tables[0];
+						DataRow newRow = dataTable.NewRow();
+						newRow["AccessTime"] = System.DateTime.Now;
+						newRow["REMOTE_HOST"] = sRemote;
+						newRow["HTTP_USER_AGENT"] = sHttpUserAgent; 
+						newRow["HTTP_REFERER"] = sDestination;
+						dataTable.Rows.InsertAt(newRow,0);
+
+						// Ｌｉｍｉｔ
+
+						while( dataTable.Rows.Count > 5000 ) {
+							dataTable.Rows.RemoveAt(5000);
+						}
+
+						// @(^o^)@ XML ファイルへの書き出し
+
+						dataSet.WriteXml(sPath, XmlWriteMode.WriteSchema);
 					}
-					catch ( System.Exception ) {
-						// @(^o^)@ このエラーに対してはなにもしない
-					}
-
-					// @(^o^)@ 追加
-					DataTable dataTable = dataSet.Tables[0];
-					DataRow newRow = dataTable.NewRow();
-					newRow["AccessTime"] = System.DateTime.Now;
-					newRow["REMOTE_HOST"] = sRemote;
-					newRow["HTTP_USER_AGENT"] = sHttpUserAgent; 
-					newRow["HTTP_REFERER"] = sDestination;
-					dataTable.Rows.InsertAt(newRow,0);
-
-					// Ｌｉｍｉｔ
-
-					while( dataTable.Rows.Count > 5000 ) {
-						dataTable.Rows.RemoveAt(5000);
-					}
-
-					// @(^o^)@ XML ファイルへの書き出し
-
-					dataSet.WriteXml(sPath, XmlWriteMode.WriteSchema);
 				}
 			}
 		}
