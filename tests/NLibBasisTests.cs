@@ -15,7 +15,7 @@ public class NLibBasisTests
 		table.Rows.Add("a", 1);
 		table.Rows.Add("b", 2);
 
-		Assert.Equal(new[] { "Name,count,", "a,1,", "b,2," }, DataSetFunction.GetCsvFromDatTable(table));
+		Assert.Equal(new[] { "Name,count", "a,1", "b,2" }, DataSetFunction.GetCsvFromDatTable(table));
 	}
 
 	[Fact]
@@ -27,7 +27,7 @@ public class NLibBasisTests
 		table.Columns.Add("c");
 		table.Rows.Add("x,y", "say \"hi\"", DBNull.Value);
 
-		Assert.Equal("\"x,y\",\"say \"\"hi\"\"\",,", DataSetFunction.GetCsvFromDatTable(table)[1]);
+		Assert.Equal("\"x,y\",\"say \"\"hi\"\"\",", DataSetFunction.GetCsvFromDatTable(table)[1]);
 	}
 
 	[Fact]

@@ -140,7 +140,7 @@ public class SiteTests : IClassFixture<Site>
 		Assert.Equal("attachment;filename=tAccessLogSystem.csv", client.ResponseHeaders["Content-Disposition"]);
 		string[] lines = Encoding.GetEncoding("Shift-JIS").GetString(csv).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 		Assert.Equal(2, lines.Length);
-		Assert.Equal("REMOTE_HOST,HTTP_USER_AGENT,HTTP_REFERER,AccessTime,", lines[0]);
+		Assert.Equal("REMOTE_HOST,HTTP_USER_AGENT,HTTP_REFERER,AccessTime", lines[0]);
 		Assert.Contains(",SiteTests,東京から,", lines[1]);
 	}
 

@@ -32,9 +32,13 @@ namespace NLibBasis
 				}
 
 				sb.Append( t ) ;
-				// Every field gets a trailing comma, so a line for three fields ends "a,b,c," and
-				// an empty texts array gives an empty line.
 				sb.Append( "," ) ;
+			}
+			// The comma after the last field goes, so a line for three fields reads "a,b,c" and
+			// an empty texts array gives an empty line.
+			if( sb.Length > 0 )
+			{
+				sb.Length -= 1 ;
 			}
 			return sb.ToString() ;
 		}
