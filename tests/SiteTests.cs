@@ -14,7 +14,7 @@ using Xunit;
 // Starts the site with its own start script, in a session of its own, and stops its process group.
 public class Site : IDisposable
 {
-	public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_tAccessLogSystem/src/"));
+	public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../tAccessLogSystem/src/"));
 	public const string Address = "http://127.0.0.1:8080/";
 	public readonly string Host = "t" + Guid.NewGuid().ToString("N");
 	readonly Process process;
