@@ -12,7 +12,7 @@ namespace tAccessLogSystem
 				string sRefer = Request.ServerVariables["HTTP_REFERER"];
 				if ( sRefer != null ) {
 					string sRemote = Request.ServerVariables["REMOTE_HOST"];
-					string sDestination = Request.QueryString["refer"];
+					string sVisitorReferer = Request.QueryString["refer"];
 					string sHttpUserAgent = Request.ServerVariables["HTTP_USER_AGENT"];
 
 					// @(^o^)@ refer から XML 名を作り、必要ならディレクトリを作成する
@@ -51,7 +51,7 @@ namespace tAccessLogSystem
 						newRow["AccessTime"] = System.DateTime.Now;
 						newRow["REMOTE_HOST"] = sRemote;
 						newRow["HTTP_USER_AGENT"] = sHttpUserAgent; 
-						newRow["HTTP_REFERER"] = sDestination;
+						newRow["HTTP_REFERER"] = sVisitorReferer;
 						dataTable.Rows.InsertAt(newRow,0);
 
 						// Ｌｉｍｉｔ
